@@ -11,7 +11,7 @@ namespace rock_a_block
     /// AIType.LANCE is 0, which names no AIAddOn member.
     /// </summary>
     public enum AIAddOn { ARCHIEADDON = 12, LANCEADDON = 8, CRAZYADDON = 6, RICHARDADDON = 10, ARNIEADDON = 5 }
-    public enum LevelState { Menu, Demo, CountDown, Race, Winner, BestTimes, ShowLeague }
+    public enum LevelState { Menu, Demo, CountDown, Race, Winner, BestTimes, ShowLeague, Intro }
     public enum InstancingTechnique { VFetchInstancing, NoInstancing, NoInstancingOrStateBatching }
     public enum MenuType { NORMAL, SCROLLER, SCROLLER2, MAIN }
     public enum AddOns { SKIS, EARS, CAP, SUNGLASSES, DAISY, DEVIL, HOTROD, SHARK, XWING }

@@ -363,9 +363,8 @@ namespace rock_a_block
             addOnFin = Content.Load<Model>("models/AddOn_Sharkfin");
             addOnTopHat = Content.Load<Model>("models/AddOn_TopHat");
             addOnXwing = Content.Load<Model>("models/AddOn_Xwing");
-            // Loads the wreath a second time under a lower-case asset name, replacing the earlier
-            // assignment.
-            addOnWreath = Content.Load<Model>("models/AddOn_wreath");
+            // Loads the wreath a second time, replacing the earlier assignment.
+            addOnWreath = Content.Load<Model>("models/AddOn_Wreath");
 
 
             // addOns has 15 slots, filled 0–14. The wreath is not among them.
@@ -1219,11 +1218,10 @@ namespace rock_a_block
                 vertexData[i * 4 + 3] = new VertexPositionColor(DebugMats[i].Translation + (DebugMats[i].Forward * 15), Color.Blue);
             }
 
-            VertexDeclaration Declaration =
-                new VertexDeclaration(PlatformerGame.graphics.GraphicsDevice, VertexPositionColor.VertexElements);
+            VertexDeclaration Declaration = VertexPositionColor.VertexDeclaration;
 
 
-            BasicEffect DebugEffect = new BasicEffect(PlatformerGame.graphics.GraphicsDevice, null);
+            BasicEffect DebugEffect = new BasicEffect(PlatformerGame.graphics.GraphicsDevice);
 
             DebugEffect.Alpha = 1;
             DebugEffect.VertexColorEnabled = true;
@@ -1244,29 +1242,18 @@ namespace rock_a_block
 
             DebugEffect.VertexColorEnabled = true;
 
-            PlatformerGame.graphics.GraphicsDevice.VertexDeclaration = Declaration;
+            PlatformerGame.graphics.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
 
-            PlatformerGame.graphics.GraphicsDevice.RenderState.PointSize = 20;
-            PlatformerGame.graphics.GraphicsDevice.RenderState.FillMode = FillMode.Solid;
-
-            PlatformerGame.graphics.GraphicsDevice.RenderState.CullMode = CullMode.None;
-
-            PlatformerGame.graphics.GraphicsDevice.VertexDeclaration = Declaration;
-            DebugEffect.Begin();
             foreach (EffectPass pass in DebugEffect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
 
 
                 PlatformerGame.graphics.GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.LineList,
                                                                  vertexData, 0,
                                                                  4 * DebugMats.Count,
-                                                                 indexData, 0, 3 * DebugMats.Count);
-
-
-                pass.End();
+                                                                 indexData, 0, 3 * DebugMats.Count, Declaration);
             }
-            DebugEffect.End();
 
 
             DebugMats.Clear();

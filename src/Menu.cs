@@ -44,6 +44,14 @@ namespace rock_a_block
         public static KeyboardState keyboardStatePrev = new KeyboardState();
 
         /// <summary>
+        /// Constructs a menu with no pictures and no locks, such as the main menu.
+        /// </summary>
+        public Menu(MenuType amenuType)
+            : this(amenuType, null, null, null, null, null)
+        {
+        }
+
+        /// <summary>
         /// Constructs a new menu.
         /// </summary>
         public Menu(MenuType amenuType, Texture2D abackground, Texture2D abuttonLeft, Texture2D abuttonRight, Texture2D ahiLite, bool[] alocked)
@@ -538,7 +546,7 @@ namespace rock_a_block
                             }
                         }
                     }
-                    else if (padButton(player, index, Buttons.Back, Keys.Space) == true)
+                    else if (padButton(player, index, Buttons.Back, Keys.Back) == true)
                     {
                         Active.buyNow = false;
                     }

@@ -24,6 +24,8 @@ namespace rock_a_block
         const int TargetFrameRate = 60;
         const int BackBufferWidth = 1280;
         const int BackBufferHeight = 720;
+        public static int sizeX = BackBufferWidth;
+        public static int sizeY = BackBufferHeight;
         public static bool DepthRender = false;
         public static PostFX DOF;
         public static GameTime ggameTime;
@@ -971,9 +973,9 @@ namespace rock_a_block
                     popup.Start(" you have unlocked", "a new opponent", false, false);
                     Level.saveGame.DoSave();
                 }
-                if (newChampOrder2[0] == 3 && champType == "gold" && Level.saveGame.addOnsLocked[9])
+                if (newChampOrder2[0] == 3 && champType == "gold" && Level.saveGame.addOnsLocked[8])
                 {
-                    Level.saveGame.addOnsLocked[9] = false;
+                    Level.saveGame.addOnsLocked[8] = false;
                     popup.Start(" you have unlocked", "a new add on", false, false);
                     Level.saveGame.DoSave();
                 }
@@ -1093,10 +1095,7 @@ namespace rock_a_block
                     effect.View = view;
                     effect.Projection = projection;
                     effect.AmbientLightColor = PlatformerGame.ambientCol;
-                    RenderState rs = effect.GraphicsDevice.RenderState;
-                    rs.AlphaTestEnable = false;
-                    rs.DepthBufferEnable = true;
-                    rs.DepthBufferFunction = CompareFunction.LessEqual;
+                    effect.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
                 }
                 mesh.Draw();
             }
@@ -1302,7 +1301,7 @@ namespace rock_a_block
                 mainMenu.Draw(spriteBatch);
             }
 
-            if (this.level != null)
+            if (level != null)
                 DrawHud(gameTime);
 
             popup.Draw(spriteBatch);
@@ -1935,8 +1934,7 @@ namespace rock_a_block
         void graphics_PreparingDeviceSettings(object sender, PreparingDeviceSettingsEventArgs e)
         {
             PresentationParameters pp = e.GraphicsDeviceInformation.PresentationParameters;
-            pp.MultiSampleQuality = 0;
-            pp.MultiSampleType = MultiSampleType.FourSamples;
+            pp.MultiSampleCount = 4;
         }
 
         /// <summary>
@@ -2030,7 +2028,7 @@ namespace rock_a_block
             mapImages[7] = buttonCTCorkscrew;
             mapImages[8] = buttonCTRacingheart;
             
-            controller = Content.Load<Texture2D>("buttons/controller");
+            controller = Content.Load<Texture2D>("Buttons/controller");
 
             buttonCTBackground = Content.Load<Texture2D>("ChooseTrack/Page_Background2");
             buttonCTLeft = Content.Load<Texture2D>("ChooseTrack/ButtonsPortraitArrowLeft");
@@ -2072,14 +2070,14 @@ namespace rock_a_block
 
             buttonCOBouncer= Content.Load<Texture2D>("ChooseOpponent/Bouncer");
 
-            simpleCube = Content.Load<InstancedModel>("models/Cube_Simple_Hat");
-            simpleCube2 = Content.Load<InstancedModel>("models/Cube_Simple_Flag");
+            simpleCube = new InstancedModel(Content.Load<Model>("models/Cube_Simple_Hat"));
+            simpleCube2 = new InstancedModel(Content.Load<Model>("models/Cube_Simple_Flag"));
             simpleCube.Initialize(GraphicsDevice);
             simpleCube2.Initialize(GraphicsDevice);
-            blockRed = Content.Load<InstancedModel>("models/RedBlock01");
-            blockGreen = Content.Load<InstancedModel>("models/GreenBlock01");
-            blockBlue = Content.Load<InstancedModel>("models/BlueBlock01");
-            blockYellow = Content.Load<InstancedModel>("models/YellowBlock01");
+            blockRed = new InstancedModel(Content.Load<Model>("models/RedBlock01"));
+            blockGreen = new InstancedModel(Content.Load<Model>("models/GreenBlock01"));
+            blockBlue = new InstancedModel(Content.Load<Model>("models/BlueBlock01"));
+            blockYellow = new InstancedModel(Content.Load<Model>("models/YellowBlock01"));
             blockRed.Initialize(GraphicsDevice);
             blockGreen.Initialize(GraphicsDevice);
             blockBlue.Initialize(GraphicsDevice);

@@ -1008,10 +1008,9 @@ namespace rock_a_block
                         correctBounceSound = 0;
                         fall = false;
                         faster = 5 + minSpeedBonus;
-                        // With minSpeedBonus at most 1, 5 + minSpeedBonus is always positive, so
-                        // this clamp sets faster to 0 after every stalled mistake and the lower
-                        // clamp below never takes effect here.
-                        if (faster > 0) faster = 0;
+                        // A stalled mistake drops the speed back to 5, or 6 with the Skis'
+                        // minSpeedBonus, never below 0.
+                        if (faster < 0) faster = 0;
                         if (faster < -10) faster = -10;
                         // The stall keeps dx at zero for the whole new bounce, so the block
                         // bounces in place for ticks steps before the next face check.

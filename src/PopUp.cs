@@ -114,7 +114,7 @@ namespace rock_a_block
             titleSafeCenter.Y = this.y;
             titleSafeCenter.X -= texMeas.X / 2;
 
-            Color txtColor = new Color((byte)13, (byte)107, (byte)221, 255);
+            Color txtColor = new Color((byte)13, (byte)107, (byte)221, (byte)255);
 
             spriteBatch.Draw(aTex, titleSafeCenter, Color.White);
 

@@ -124,8 +124,8 @@ namespace rock_a_block
 			float y = 100;
         	// Centred on x 640, half of a 1280-wide screen.
         	Vector2 p = new Vector2(640 - Menu.font.MeasureString(mapName).X*0.5f, y);
-			Microsoft.Xna.Framework.Graphics.Color col = new Microsoft.Xna.Framework.Graphics.Color(0, 53, 128, 255);
-			Microsoft.Xna.Framework.Graphics.Color col1 = new Microsoft.Xna.Framework.Graphics.Color(55, 55, 55, 55);
+			Color col = new Color(0, 53, 128, 255);
+			Color col1 = new Color(55, 55, 55, 55);
 
 			// draw track image
 
