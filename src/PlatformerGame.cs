@@ -359,11 +359,14 @@ namespace rock_a_block
         }
 
         /// <summary>
-        /// Returning to the menu always abandons a championship by resetting champRound to 0.
+        /// Returning to the menu always abandons a championship by resetting champRound to 0,
+        /// and leaves any pause, so the next race does not start paused.
         /// </summary>
         private void quitToMenu()
         {
             Level.saveData.champRound = 0;
+            paused = false;
+            popUpPaused = false;
             if (mainMenu != null)
             {
                 mainMenu.Active = mainMenu;
