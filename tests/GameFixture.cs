@@ -51,6 +51,15 @@ namespace rock_a_block.Tests
             get { return (Level)typeof(PlatformerGame).GetField("level", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
         }
 
+        /// <summary>
+        /// After a level built by a test alone, the menu runs with none, as it does at start-up.
+        /// </summary>
+        public void ForgetLevel()
+        {
+            typeof(PlatformerGame).GetField("level", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Level.state = LevelState.Menu;
+        }
+
         public void Frame(int count = 1)
         {
             for (int i = 0; i < count; i++)
