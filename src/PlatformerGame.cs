@@ -445,7 +445,7 @@ namespace rock_a_block
                 }
             }
             else if ((gamePadState.IsButtonDown(Buttons.Start) &&
-              gamepadStatePrev.IsButtonDown(Buttons.Start) == false)  || keyboardState.IsKeyDown(Keys.P))
+              gamepadStatePrev.IsButtonDown(Buttons.Start) == false)  || (keyboardState.IsKeyDown(Keys.P) && ignoreInput == 0))
             {
 
                 if (Level.state == LevelState.Race || Level.state == LevelState.CountDown ||

@@ -97,7 +97,11 @@ namespace rock_a_block.Tests
             f.StartRace("...");
             f.SkipToRace();
             Level.saveGame.shownPause = false;
-            f.Press(Keys.P);
+            // a key tap lasts some frames
+            f.Down.Add(Keys.P);
+            f.Frame(4);
+            f.Down.Clear();
+            f.Frame(2);
             Assert.True(PlatformerGame.paused);
             Assert.True(Level.saveGame.shownPause);
             float x = GameFixture.CurrentLevel.Player.Position.X;
@@ -144,6 +148,42 @@ namespace rock_a_block.Tests
             int plain = Stall(">...");
             Assert.Equal(AddOns.EARS, Level.p1AddOn);
             Assert.True(skis < plain, skis + " ticks with Skis, " + plain + " without");
+        }
+    
+
+        [Fact]
+        public void FinishingFirstUnlocksTheNextTrackAndMarksTheRivalBeaten()
+        {
+            Level.saveGame.mapsLocked[1] = true;
+            Level.saveGame.beaten[0] = 0;
+            f.StartRace("...");
+            f.SkipToRace();
+            Player player = GameFixture.CurrentLevel.Player;
+            player.Position = new Microsoft.Xna.Framework.Vector2(64f * (Level.blockCount - 1), player.Position.Y);
+            f.Frame();
+            Assert.Equal(LevelState.Winner, Level.state);
+            Assert.Same(player, Level.whoWon);
+            Assert.False(Level.saveGame.mapsLocked[1]);
+            Assert.Equal(1 << (int)AIType.LANCE, Level.saveGame.beaten[0]);
+            Assert.Equal("a new track", PlatformerGame.popup.str2);
+            Assert.True(Level.forceSave);
+            f.ToMainMenu();
+        }
+
+        [Fact]
+        public void EachRivalHasItsOwnCharacterAndModel()
+        {
+            string[] names = { "lance skidmarks@", "archibald winter bottom@", "clemence crazycoots@", "bouncer@", "richard nose@" };
+            AIType[] modes = { AIType.LANCE, AIType.ARCHIE, AIType.CRAZY, AIType.BOUNCER, AIType.RICHARD };
+            Microsoft.Xna.Framework.Graphics.Model[] models = { Level.addOnHotRodBlue, Level.addOnTopHat, Level.addOnCrazyHat, Level.addOnArms, Level.addOnMoustache };
+            for (int i = 0; i < 5; i++)
+            {
+                Level.SetOpponent(names[i]);
+                Assert.Equal(modes[i], Level.opponentMode);
+                Assert.Same(models[i], Level.opponentModel);
+            }
+            Level.SetOpponent("nobody");
+            Assert.Equal(AIType.RICHARD, Level.opponentMode);
         }
     }
 }
