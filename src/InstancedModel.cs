@@ -21,6 +21,9 @@ namespace rock_a_block
         {
             boneTransforms = new Matrix[model.Bones.Count];
             model.CopyAbsoluteBoneTransformsTo(boneTransforms);
+            foreach (ModelMesh mesh in model.Meshes)
+                foreach (BasicEffect effect in mesh.Effects)
+                    effect.EnableDefaultLighting();
         }
 
         public void DrawInstances(Matrix[] instanceTransforms, Matrix view, Matrix projection)
@@ -31,7 +34,6 @@ namespace rock_a_block
                 {
                     foreach (BasicEffect effect in mesh.Effects)
                     {
-                        effect.EnableDefaultLighting();
                         effect.World = boneTransforms[mesh.ParentBone.Index] * instance;
                         effect.View = view;
                         effect.Projection = projection;
