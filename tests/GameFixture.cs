@@ -27,6 +27,8 @@ namespace rock_a_block.Tests
         public GameFixture()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataFolder);
+            // A name prompt no test answers takes its default text.
+            Console.SetIn(new StringReader(""));
             Game = new PlatformerGame();
             Game.IsFixedTimeStep = false;
             Game.Exiting += (s, e) => { ExitRequested = true; e.Cancel = true; };
@@ -100,8 +102,9 @@ namespace rock_a_block.Tests
             PlatformerGame.paused = false;
             PlatformerGame.popUpPaused = false;
             PlatformerGame.popup.active = false;
-            PlatformerGame.mainMenu.buyNow = false;
             Until(() => Menu.status.statusMode == bringOnMode.Wait);
+            // A race that was won ends on its own and then opens the buy screen (trial).
+            PlatformerGame.mainMenu.buyNow = false;
             Press(Keys.W, Keys.W, Keys.W, Keys.W, Keys.W, Keys.W);
         }
 

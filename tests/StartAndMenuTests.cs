@@ -25,6 +25,12 @@ namespace rock_a_block.Tests
         }
 
         [Fact]
+        public void DeviceIsCreatedWithTheHandlersFourSamples()
+        {
+            Assert.Equal(4, f.Game.GraphicsDevice.PresentationParameters.MultiSampleCount);
+        }
+
+        [Fact]
         public void MenuMovesSelectsAndGoesBack()
         {
             f.ToMainMenu();
