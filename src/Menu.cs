@@ -332,7 +332,7 @@ namespace rock_a_block
                                 if (mei.info.Contains("@"))
                                 {
                                     string sstr = mei.info.Substring(1, mei.info.Length - 1);
-                                    if (Active.menuType == MenuType.SCROLLER2)
+                                    if (Active != null && Active.menuType == MenuType.SCROLLER2)
                                     {
                                         Vector2 pos = new Vector2(445 - PlatformerGame.smallFont.MeasureString(mei.info).X * 0.5f, 530 - PlatformerGame.smallFont.MeasureString(mei.info).Y * 0.5f);
                                         spriteBatch.DrawString(PlatformerGame.smallFont, sstr, pos + outOffset, Color.Black);

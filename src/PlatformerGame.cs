@@ -210,9 +210,10 @@ namespace rock_a_block
                 mainMenu.Update(gameTime);
                 // Being in any menu cancels a running championship, so it restarts from round 0.
                 // EndRace leaves the menu inactive between championship rounds, which keeps the
-                // round count.
+                // round count. After round 8 the count also stays while drawLeagueExtra still shows
+                // the final table.
                 if (mainMenu.Active != null)
-                    if (Level.saveData.champRound != 0)
+                    if (Level.saveData.champRound != 0 && drawLeagueExtra == 0)
                         Level.saveData.champRound = 0;
 
                 // A null Active menu together with LevelState.Menu means the player has just
@@ -341,7 +342,7 @@ namespace rock_a_block
             if (Level.saveData.championship == false || Level.saveData.champRound == 8)
             {
                 // After the final round (8) the points table stays on screen for 300 more frames
-                // over the menu bring-on, or until that bring-on reaches Wait.
+                // over the menu bring-on, or until that bring-on reaches Wait or the main menu is left.
                 if (Level.saveData.champRound == 8)
                     drawLeagueExtra = 300;
                 Level.crowdVol.fadeIn(1, -0.01f, "race over");
@@ -497,9 +498,9 @@ namespace rock_a_block
                 (Level.state == LevelState.Winner || Level.state == LevelState.ShowLeague))
             {
                 // A one-player win by the player (index 0) is left to the name entry flow in
-                // DrawHud. Here only two-player results, losses and the league screen can be
-                // dismissed.
-                if ((Level.saveData.twoPlayer || Level.whoWon.index != 0 || Level.state == LevelState.ShowLeague))
+                // DrawHud. Here only two-player results, losses, races with no winner and the
+                // league screen can be dismissed.
+                if ((Level.saveData.twoPlayer || Level.whoWon == null || Level.whoWon.index != 0 || Level.state == LevelState.ShowLeague))
                 {
                     float dt = (float)(PlatformerGame.TotalMilliseconds - Level.whenWon);
                     if (dt > 4200)
@@ -1294,7 +1295,7 @@ namespace rock_a_block
             if (drawLeagueExtra > 0)
             {
                 --drawLeagueExtra;
-                if (Menu.status.statusMode == bringOnMode.Wait)
+                if (Menu.status.statusMode == bringOnMode.Wait || mainMenu.Active != mainMenu)
                     drawLeagueExtra = 0;
                 DrawLeague();
             }

@@ -54,6 +54,7 @@ namespace rock_a_block
         float dx;
         bool movedThisTurn;
         float boostAt;
+        bool startChanceRolled;
         bool fall;
         Texture2D colbox;
         int flipNext = 7;
@@ -199,6 +200,7 @@ namespace rock_a_block
             boostAt = -Level.random.Next(512) - 64;
             if (Level.saveData.currentmap == 1) boostAt -= 192 ;
             if (Level.saveData.currentmap == 2) boostAt -= 192 ;
+            startChanceRolled = false;
             coins = 0;
             turboBoosts = startTurbo;
             turboCounter = 0;
@@ -554,10 +556,11 @@ namespace rock_a_block
 
             {
                 AIOpponent = level.Player;
-                // At the start line the AI may flip on maps after 2, with a chance that grows with
-                // the map number, e.g. map 5 gives 20+15 = 35 percent.
-                if (Position.X <= 0 && Level.saveData.currentmap > 2)
+                // At the start line the AI may flip on maps after 2, with a chance, rolled once a
+                // race, that grows with the map number, e.g. map 5 gives 20+15 = 35 percent.
+                if (Position.X <= 0 && Level.saveData.currentmap > 2 && !startChanceRolled)
                 {
+                    startChanceRolled = true;
                     int chance = 0;
                     if (PlatformerGame.mainMenu.pressed.Contains("gold")) chance = 100;
                     else if (PlatformerGame.mainMenu.pressed.Contains("silver")) chance = 50;

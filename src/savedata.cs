@@ -97,10 +97,11 @@ namespace rock_a_block
         /// </summary>
         public static SaveData DoLoad()
         {
+            FileStream stream = null;
             try
             {
                 // Open the file
-                FileStream stream = File.Open("setup.xml", FileMode.Open);
+                stream = File.Open("setup.xml", FileMode.Open);
 
                 // Read the data from the file
                 XmlSerializer serializer = new XmlSerializer(typeof(SaveData));
@@ -113,6 +114,7 @@ namespace rock_a_block
             }
             catch
             {
+                if (stream != null) stream.Close();
                 return new SaveData();
             }
         }

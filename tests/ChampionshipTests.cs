@@ -58,6 +58,12 @@ namespace rock_a_block.Tests
             WinRound();
             Assert.False(Level.saveGame.addOnsLocked[8]);
             Assert.Equal("a new add on", PlatformerGame.popup.str2);
+            // the final table stays over the menu's bring-on, and the round with it
+            Assert.True(PlatformerGame.drawLeagueExtra > 0);
+            Assert.Equal(8, Level.saveData.champRound);
+            Assert.True(f.Until(() => PlatformerGame.drawLeagueExtra == 0));
+            f.Frame();
+            Assert.Equal(0, Level.saveData.champRound);
         }
     }
 }

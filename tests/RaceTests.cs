@@ -170,6 +170,34 @@ namespace rock_a_block.Tests
             f.ToMainMenu();
         }
 
+        class CountingRandom : System.Random
+        {
+            public int Rolls;
+            public override int Next(int maxValue) { if (maxValue == 100) Rolls++; return maxValue - 1; }
+        }
+
+        [Fact]
+        public void RivalTakesItsStartLineChanceOnceARace()
+        {
+            Level.saveGame.mapsLocked[1] = Level.saveGame.mapsLocked[2] = false;
+            f.StartRace(".>>..");
+            Assert.Equal(3, Level.saveData.currentmap);
+            System.Random seeded = Level.random;
+            CountingRandom counting = new CountingRandom();
+            Level.random = counting;
+            try
+            {
+                f.SkipToRace();
+                Player rival = GameFixture.CurrentLevel.Player2;
+                Assert.True(f.Until(() => rival.Position.X > 0, 600));
+                Assert.Equal(1, counting.Rolls);
+            }
+            finally
+            {
+                Level.random = seeded;
+            }
+        }
+
         [Fact]
         public void EachRivalHasItsOwnCharacterAndModel()
         {
