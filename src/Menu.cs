@@ -118,37 +118,36 @@ namespace rock_a_block
             float x = 50;
             int j = 0;
             int num = a.items.Count;
-            Vector2 eo = new Vector2(0, 0);
             // The buy screen replaces the whole menu while it is shown.
             if (a.buyNow)
             {
-                spriteBatch.Draw(PlatformerGame.buyNow, outOffset + eo, Color.White);
+                spriteBatch.Draw(PlatformerGame.buyNow, outOffset, Color.White);
                 return;
             }
             if (a.backgroundOverride != null)
             {
-                spriteBatch.Draw(a.backgroundOverride, outOffset + eo, Color.White);
+                spriteBatch.Draw(a.backgroundOverride, outOffset, Color.White);
             }
             else
             {
-                spriteBatch.Draw(background, outOffset + eo, Color.White);
+                spriteBatch.Draw(background, outOffset, Color.White);
             }
             if (a.buttonL != null)
             {
-                Vector2 et = new Vector2(488, 473);
-                spriteBatch.Draw(a.buttonL, outOffset + et, Color.White);
+                Vector2 arrowPosition = new Vector2(488, 473);
+                spriteBatch.Draw(a.buttonL, outOffset + arrowPosition, Color.White);
             }
             if (a.buttonR != null)
             {
-                Vector2 et = new Vector2(1020, 473);
-                spriteBatch.Draw(a.buttonR, outOffset + et, Color.White);
+                Vector2 arrowPosition = new Vector2(1020, 473);
+                spriteBatch.Draw(a.buttonR, outOffset + arrowPosition, Color.White);
             }
             if (a.menuType == MenuType.SCROLLER || a.menuType == MenuType.SCROLLER2)
             {
-                Vector2 eku = new Vector2(367, 302);
+                Vector2 gridOrigin = new Vector2(367, 302);
                 if (a.menuType == MenuType.SCROLLER2)
                 {
-                    eku = new Vector2(589, 273);
+                    gridOrigin = new Vector2(589, 273);
                 }
                 if (a.menuType == MenuType.SCROLLER2)
                 {
@@ -161,102 +160,102 @@ namespace rock_a_block
                         spriteBatch.DrawString(font, "ready", new Vector2(930, 540) + outOffset, Color.Blue);
                     }
                 }
-                foreach (MenuItem mei in a.items)
+                foreach (MenuItem item in a.items)
                 {
-                    Vector2 ek = eku;
-                    Vector2 pos = mei.offset;
+                    Vector2 cellPosition = gridOrigin;
+                    Vector2 pos = item.offset;
                     if (j == current)
                     {
                         if (a.menuType == MenuType.SCROLLER2)
                         {
-                            Rectangle bods = new Rectangle((int)(pos.X + outOffset.X) - 40, (int)(pos.Y + outOffset.Y) - 40, (int)(mei.tex.Width * 0.6f), (int)(mei.tex.Height * 0.6f));
-                            float scal = 0.6f;
+                            Rectangle previewRect = new Rectangle((int)(pos.X + outOffset.X) - 40, (int)(pos.Y + outOffset.Y) - 40, (int)(item.tex.Width * 0.6f), (int)(item.tex.Height * 0.6f));
+                            float previewScale = 0.6f;
                             // The preview is drawn at 60% size and centred on the item offset
                             // moved by (-40, -40). Player 2's copy is moved +500 px to the right.
-                            bods.X -= (int)((float)mei.tex.Width * scal * 0.5f);
-                            bods.Y -= (int)((float)mei.tex.Height * scal * 0.5f);
-                            bods.Width = (int)((float)mei.tex.Width * scal);
-                            bods.Height = (int)((float)mei.tex.Height * scal);
-                            spriteBatch.Draw(mei.tex, bods, Color.White);
+                            previewRect.X -= (int)(item.tex.Width * previewScale * 0.5f);
+                            previewRect.Y -= (int)(item.tex.Height * previewScale * 0.5f);
+                            previewRect.Width = (int)(item.tex.Width * previewScale);
+                            previewRect.Height = (int)(item.tex.Height * previewScale);
+                            spriteBatch.Draw(item.tex, previewRect, Color.White);
                         }
                         else
                         {
-                            pos.X = pos.X - (float)mei.tex.Width * 0.5f;
-                            pos.Y = pos.Y - (float)mei.tex.Height * 0.5f;
-                            spriteBatch.Draw(mei.tex, pos + outOffset, Color.White);
+                            pos.X = pos.X - item.tex.Width * 0.5f;
+                            pos.Y = pos.Y - item.tex.Height * 0.5f;
+                            spriteBatch.Draw(item.tex, pos + outOffset, Color.White);
                         }
                     }
                     if (j == current2 && a.menuType == MenuType.SCROLLER2)
                     {
-                        Rectangle bods = new Rectangle((int)(pos.X + outOffset.X) + 500, (int)(pos.Y + outOffset.Y) - 40, (int)(mei.tex.Width * 0.6f), (int)(mei.tex.Height * 0.6f));
-                        float scal = 0.6f;
-                        bods.X -= (int)((float)mei.tex.Width * scal * 0.5f);
-                        bods.Y -= (int)((float)mei.tex.Height * scal * 0.5f);
-                        bods.Width = (int)((float)mei.tex.Width * scal);
-                        bods.Height = (int)((float)mei.tex.Height * scal);
-                        spriteBatch.Draw(mei.tex, bods, Color.White);
+                        Rectangle previewRect = new Rectangle((int)(pos.X + outOffset.X) + 500, (int)(pos.Y + outOffset.Y) - 40, (int)(item.tex.Width * 0.6f), (int)(item.tex.Height * 0.6f));
+                        float previewScale = 0.6f;
+                        previewRect.X -= (int)(item.tex.Width * previewScale * 0.5f);
+                        previewRect.Y -= (int)(item.tex.Height * previewScale * 0.5f);
+                        previewRect.Width = (int)(item.tex.Width * previewScale);
+                        previewRect.Height = (int)(item.tex.Height * previewScale);
+                        spriteBatch.Draw(item.tex, previewRect, Color.White);
                     }
                     // Grid cells lay out 3 per row, 89 px apart horizontally and 88 px vertically.
                     // Item 4 sits at (+89, +88).
                     float xOff = (j % 3) * 89;
                     float yOff = (j / 3) * 88;
-                    ek.X += xOff;
-                    ek.Y += yOff;
-                    Rectangle zesrect = new Rectangle((int)(ek.X + outOffset.X) + 27, (int)(ek.Y + outOffset.Y) + 23, 50, 50);
+                    cellPosition.X += xOff;
+                    cellPosition.Y += yOff;
+                    Rectangle iconRect = new Rectangle((int)(cellPosition.X + outOffset.X) + 27, (int)(cellPosition.Y + outOffset.Y) + 23, 50, 50);
                     if (a.hiLite != null)
                     {
                         if (j == current)
                         {
                             // The highlight is drawn up and left by (16, 18) to frame the cell,
-                            // and then ek is restored for the icons below.
-                            ek.X -= 16;
-                            ek.Y -= 18;
-                            spriteBatch.Draw(a.hiLite, ek + outOffset, Color.White);
-                            ek.X += 16;
-                            ek.Y += 18;
+                            // and then cellPosition is restored for the icons below.
+                            cellPosition.X -= 16;
+                            cellPosition.Y -= 18;
+                            spriteBatch.Draw(a.hiLite, cellPosition + outOffset, Color.White);
+                            cellPosition.X += 16;
+                            cellPosition.Y += 18;
                         }
                         if (j == current2 && a.menuType == MenuType.SCROLLER2)
                         {
-                            ek.X -= 16;
-                            ek.Y -= 18;
+                            cellPosition.X -= 16;
+                            cellPosition.Y -= 18;
                             // When both cursors rest on the same cell, a combined frame replaces
                             // player 2's own frame.
                             if (current == current2)
                             {
-                                spriteBatch.Draw(PlatformerGame.buttonCTGrid3, ek + outOffset, Color.White); // both people on same one
+                                spriteBatch.Draw(PlatformerGame.buttonCTGrid3, cellPosition + outOffset, Color.White); // both people on same one
                             }
                             else
                             {
-                                spriteBatch.Draw(PlatformerGame.buttonCTGrid2, ek + outOffset, Color.White); // person 2
+                                spriteBatch.Draw(PlatformerGame.buttonCTGrid2, cellPosition + outOffset, Color.White); // person 2
                             }
-                            ek.X += 16;
-                            ek.Y += 18;
+                            cellPosition.X += 16;
+                            cellPosition.Y += 18;
                         }
                         // Icons are scaled so their longer side is 60 px and centred on the cell.
                         // A 120x60 texture scales by 0.5 to 60x30 and moves left 30 and up 15.
-                        if (mei.tex.Height < mei.tex.Width)
+                        if (item.tex.Height < item.tex.Width)
                         {
-                            float scale = 60f / (float)mei.tex.Width;
-                            zesrect.X -= (int)((float)mei.tex.Width * scale * 0.5f);
-                            zesrect.Y -= (int)((float)mei.tex.Height * scale * 0.5f);
-                            zesrect.Width = (int)((float)mei.tex.Width * scale);
-                            zesrect.Height = (int)((float)mei.tex.Height * scale);
+                            float scale = 60f / item.tex.Width;
+                            iconRect.X -= (int)(item.tex.Width * scale * 0.5f);
+                            iconRect.Y -= (int)(item.tex.Height * scale * 0.5f);
+                            iconRect.Width = (int)(item.tex.Width * scale);
+                            iconRect.Height = (int)(item.tex.Height * scale);
                         }
                         else
                         {
-                            float scale = 60f / (float)mei.tex.Height;
-                            zesrect.X -= (int)((float)mei.tex.Width * scale * 0.5f);
-                            zesrect.Y -= (int)((float)mei.tex.Height * scale * 0.5f);
-                            zesrect.Width = (int)((float)mei.tex.Width * scale);
-                            zesrect.Height = (int)((float)mei.tex.Height * scale);
+                            float scale = 60f / item.tex.Height;
+                            iconRect.X -= (int)(item.tex.Width * scale * 0.5f);
+                            iconRect.Y -= (int)(item.tex.Height * scale * 0.5f);
+                            iconRect.Width = (int)(item.tex.Width * scale);
+                            iconRect.Height = (int)(item.tex.Height * scale);
                         }
-                        spriteBatch.Draw(mei.tex, zesrect, Color.White);
+                        spriteBatch.Draw(item.tex, iconRect, Color.White);
                         if (a.locked != null)
                         {
                             if (a.locked[j])
                             {
-                                zesrect = new Rectangle((int)(ek.X + outOffset.X) - 15, (int)(ek.Y + outOffset.Y) - 15, 75, 75);
-                                spriteBatch.Draw(PlatformerGame.buttonPadlock, zesrect, Color.White);
+                                iconRect = new Rectangle((int)(cellPosition.X + outOffset.X) - 15, (int)(cellPosition.Y + outOffset.Y) - 15, 75, 75);
+                                spriteBatch.Draw(PlatformerGame.buttonPadlock, iconRect, Color.White);
                             }
                         }
                     }
@@ -266,17 +265,17 @@ namespace rock_a_block
                 // if's a level select, show the little collection items on the current map.
                 if (a.items[0].str.ToLower().Contains("map") == true)
                 {
-                    Vector2 ekuuxx = new Vector2(707, 472);
-                    for (int i = -0; i < 5; ++i)
+                    Vector2 collectiblesOrigin = new Vector2(707, 472);
+                    for (int i = 0; i < 5; ++i)
                     {
-                        Rectangle zexxsrect = new Rectangle((int)(ekuuxx.X + outOffset.X) - 15 + i * 80, (int)(ekuuxx.Y + outOffset.Y) - 15, 75, 75);
-                        Texture2D what = PlatformerGame.buttonCOLanceSkidmarks;
+                        Rectangle collectibleRect = new Rectangle((int)(collectiblesOrigin.X + outOffset.X) - 15 + i * 80, (int)(collectiblesOrigin.Y + outOffset.Y) - 15, 75, 75);
+                        Texture2D collectible = PlatformerGame.buttonCOLanceSkidmarks;
                         switch (i)
                         {
-                            case 1: what = PlatformerGame.buttonCOArchibald; break;
-                            case 2: what = PlatformerGame.buttonCOClemenceCrazycoots; break;
-                            case 3: what = PlatformerGame.buttonCOBouncer; break;
-                            case 4: what = PlatformerGame.buttonCORichardNose; break;
+                            case 1: collectible = PlatformerGame.buttonCOArchibald; break;
+                            case 2: collectible = PlatformerGame.buttonCOClemenceCrazycoots; break;
+                            case 3: collectible = PlatformerGame.buttonCOBouncer; break;
+                            case 4: collectible = PlatformerGame.buttonCORichardNose; break;
                         }
                         Color nocolor = new Color(55, 55, 55, 55);
                         // Each bit of beaten[current] marks one collectible found on the map under
@@ -285,87 +284,87 @@ namespace rock_a_block
                         // tint.
                         if ((Level.saveGame.beaten[current] & (1 << i)) == (1 << i))
                         {
-                            spriteBatch.Draw(what, zexxsrect, Color.White);
+                            spriteBatch.Draw(collectible, collectibleRect, Color.White);
                         }
                         else
                         {
-                            spriteBatch.Draw(what, zexxsrect, nocolor);
+                            spriteBatch.Draw(collectible, collectibleRect, nocolor);
                         }
                     }
                 }
                 j = 0;
                 Color fontColour = new Color(0, 53, 128);
                 x = 150;
-                foreach (MenuItem mei in a.items)
+                foreach (MenuItem item in a.items)
                 {
                     Vector2 offset = new Vector2(90 + PlatformerGame.graphics.GraphicsDevice.Viewport.Width * 0.5f - button.Width * 0.5f, x);
                     if (Active != null && Active.menuType == MenuType.SCROLLER2)
                     {
                         if (j == current2)
                         {
-                            if (mei.info != null)
+                            if (item.info != null)
                             {
                                 // A leading "@" in info marks text for the right-hand panel. The
                                 // marker is dropped by Substring(1), but the text is still centred
                                 // using the width of the full string.
-                                if (mei.info.Contains("@"))
+                                if (item.info.Contains("@"))
                                 {
-                                    string sstr = mei.info.Substring(1, mei.info.Length - 1);
-                                    Vector2 pos = new Vector2(988 - PlatformerGame.smallFont.MeasureString(mei.info).X * 0.5f, 530 - PlatformerGame.smallFont.MeasureString(mei.info).Y * 0.5f);
-                                    spriteBatch.DrawString(PlatformerGame.smallFont, sstr, pos + outOffset, Color.Black);
+                                    string panelText = item.info.Substring(1, item.info.Length - 1);
+                                    Vector2 pos = new Vector2(988 - PlatformerGame.smallFont.MeasureString(item.info).X * 0.5f, 530 - PlatformerGame.smallFont.MeasureString(item.info).Y * 0.5f);
+                                    spriteBatch.DrawString(PlatformerGame.smallFont, panelText, pos + outOffset, Color.Black);
                                 }
                                 else
                                 {
-                                    Vector2 pos = new Vector2(483 - PlatformerGame.smallFont.MeasureString(mei.info).X * 0.5f, 530 - PlatformerGame.smallFont.MeasureString(mei.info).Y * 0.5f);
-                                    spriteBatch.DrawString(PlatformerGame.smallFont, mei.info, pos + outOffset, Color.Black);
+                                    Vector2 pos = new Vector2(483 - PlatformerGame.smallFont.MeasureString(item.info).X * 0.5f, 530 - PlatformerGame.smallFont.MeasureString(item.info).Y * 0.5f);
+                                    spriteBatch.DrawString(PlatformerGame.smallFont, item.info, pos + outOffset, Color.Black);
                                 }
                             }
                         }
                     }
                     if (j == current)
                     {
-                        if (mei.info != null ||
-                            mei.str.Contains("^"))
+                        if (item.info != null ||
+                            item.str.Contains("^"))
                         {
-                            if (mei.info != null)
+                            if (item.info != null)
                             {
-                                if (mei.info.Contains("@"))
+                                if (item.info.Contains("@"))
                                 {
-                                    string sstr = mei.info.Substring(1, mei.info.Length - 1);
+                                    string panelText = item.info.Substring(1, item.info.Length - 1);
                                     if (Active != null && Active.menuType == MenuType.SCROLLER2)
                                     {
-                                        Vector2 pos = new Vector2(445 - PlatformerGame.smallFont.MeasureString(mei.info).X * 0.5f, 530 - PlatformerGame.smallFont.MeasureString(mei.info).Y * 0.5f);
-                                        spriteBatch.DrawString(PlatformerGame.smallFont, sstr, pos + outOffset, Color.Black);
+                                        Vector2 pos = new Vector2(445 - PlatformerGame.smallFont.MeasureString(item.info).X * 0.5f, 530 - PlatformerGame.smallFont.MeasureString(item.info).Y * 0.5f);
+                                        spriteBatch.DrawString(PlatformerGame.smallFont, panelText, pos + outOffset, Color.Black);
                                     }
                                     else
                                     {
-                                        Vector2 pos = new Vector2(893 - PlatformerGame.smallFont.MeasureString(sstr).X * 0.5f, 555 - PlatformerGame.smallFont.MeasureString(mei.info).Y * 0.5f);
-                                        spriteBatch.DrawString(PlatformerGame.smallFont, sstr, pos + outOffset, Color.Black);
+                                        Vector2 pos = new Vector2(893 - PlatformerGame.smallFont.MeasureString(panelText).X * 0.5f, 555 - PlatformerGame.smallFont.MeasureString(item.info).Y * 0.5f);
+                                        spriteBatch.DrawString(PlatformerGame.smallFont, panelText, pos + outOffset, Color.Black);
                                     }
                                 }
                                 else
                                 {
-                                    Vector2 pos = new Vector2(483 - PlatformerGame.smallFont.MeasureString(mei.info).X * 0.5f, 530 - PlatformerGame.smallFont.MeasureString(mei.info).Y * 0.5f);
-                                    spriteBatch.DrawString(PlatformerGame.smallFont, mei.info, pos + outOffset, Color.Black);
+                                    Vector2 pos = new Vector2(483 - PlatformerGame.smallFont.MeasureString(item.info).X * 0.5f, 530 - PlatformerGame.smallFont.MeasureString(item.info).Y * 0.5f);
+                                    spriteBatch.DrawString(PlatformerGame.smallFont, item.info, pos + outOffset, Color.Black);
                                 }
                             }
-                            if (mei.info == null || mei.info.Contains("@") == false)
+                            if (item.info == null || item.info.Contains("@") == false)
                             {
                                 // The label shown stops at the first "@" or "^", so text after a
                                 // marker is never drawn as the title.
-                                string mystr = mei.str;
-                                if (mystr.Contains("@"))
+                                string title = item.str;
+                                if (title.Contains("@"))
                                 {
-                                    int pos = mystr.IndexOf("@");
-                                    mystr = mystr.Substring(0, pos);
+                                    int pos = title.IndexOf("@");
+                                    title = title.Substring(0, pos);
                                 }
-                                else if (mystr.Contains("^"))
+                                else if (title.Contains("^"))
                                 {
-                                    int pos = mystr.IndexOf("^");
-                                    mystr = mystr.Substring(0, pos);
+                                    int pos = title.IndexOf("^");
+                                    title = title.Substring(0, pos);
                                 }
-                                Vector2 offsetEX = new Vector2(893 - font.MeasureString(mystr).X * 0.5f, 550);
-                                spriteBatch.DrawString(font, mystr, offsetEX + outOffset, fontColour);
+                                Vector2 offsetEX = new Vector2(893 - font.MeasureString(title).X * 0.5f, 550);
+                                spriteBatch.DrawString(font, title, offsetEX + outOffset, fontColour);
                             }
                         }
 
@@ -384,7 +383,7 @@ namespace rock_a_block
                 {
                     x += 50;
                 }
-                foreach (MenuItem mei in a.items)
+                foreach (MenuItem item in a.items)
                 {
                     Vector2 offset = new Vector2(90 + PlatformerGame.graphics.GraphicsDevice.Viewport.Width * 0.5f - button.Width * 0.5f, x);
                     if (j == current)
@@ -397,9 +396,9 @@ namespace rock_a_block
                     }
                     offset.X += 70;
                     offset.Y += 10;
-                    Vector2 size = font.MeasureString(mei.str);
+                    Vector2 size = font.MeasureString(item.str);
                     offset.X = 90 + PlatformerGame.graphics.GraphicsDevice.Viewport.Width * 0.5f - size.X * 0.5f;
-                    spriteBatch.DrawString(font, mei.str, offset + outOffset, Color.White);
+                    spriteBatch.DrawString(font, item.str, offset + outOffset, Color.White);
 
                     if (Active != null && Active.locked != null)
                     {
@@ -407,8 +406,8 @@ namespace rock_a_block
                         // the items.
                         if (Active.locked[j])
                         {
-                            Rectangle zqsrect = new Rectangle((int)offset.X - 95, (int)offset.Y - 15, 75, 75);
-                            spriteBatch.Draw(PlatformerGame.buttonPadlock, zqsrect, Color.White);
+                            Rectangle padlockRect = new Rectangle((int)offset.X - 95, (int)offset.Y - 15, 75, 75);
+                            spriteBatch.Draw(PlatformerGame.buttonPadlock, padlockRect, Color.White);
                         }
                     }
 
@@ -418,9 +417,9 @@ namespace rock_a_block
 
                 // trial mode check
                 x = 150;
-                foreach (MenuItem mei in a.items)
+                foreach (MenuItem item in a.items)
                 {
-                    if (mei.ExcludedFromTrial)
+                    if (item.ExcludedFromTrial)
                     {
                         if (Guide.IsTrialMode)
                         {
@@ -451,7 +450,7 @@ namespace rock_a_block
             // The keyboard is shared. Player 0 reads it only on pad One, and player 1 reads it
             // only on pad Four. This lets two people share one keyboard on different keys without
             // both pads firing on one key press.
-            if (index == (PlayerIndex)0 || (player == 1 && index == ((PlayerIndex)3)))
+            if (index == PlayerIndex.One || (player == 1 && index == PlayerIndex.Four))
             {
                 if (keyboardState.IsKeyDown(key) == true && keyboardStatePrev.IsKeyDown(key) == false)
                 {
@@ -721,15 +720,14 @@ namespace rock_a_block
                                     {
                                         pressed += Active.items[currentIndex].str;
                                     }
-                                    Menu lastLast = Active;
                                     ActiveLast = Active;
                                     // An item with no next menu leaves Active null. Update then
                                     // skips input, and Draw falls back to ActiveLast.
                                     Active = Active.items[currentIndex].next;
                                     if (Active != null)
                                     {
-                                        Active.Parent = lastLast;
-                                        Active.pressedParent = (string)storeOld.Clone();
+                                        Active.Parent = ActiveLast;
+                                        Active.pressedParent = storeOld;
                                     }
                                     current = 0;
                                 }
@@ -742,7 +740,7 @@ namespace rock_a_block
                 // in.
                 if (backup == true && selectHandled == false && Active != null && Active.Parent != null)
                 {
-                    pressed = (string)Active.pressedParent.Clone();
+                    pressed = Active.pressedParent;
                     Active = Active.Parent;
                 }
             }
