@@ -137,7 +137,7 @@ namespace rock_a_block
 
 
         List<Matrix> DebugMats = new List<Matrix>();
-        private static float DebugAngle = 0;
+        private static float coinAngle = 0;
 
         public static float blockWidth = 64;
         public static int[,] rounds = new int[,] { { 1, 0, 3, 2 }, { 2, 3, 0, 1 }, { 3, 2, 1, 0 } };
@@ -273,8 +273,8 @@ namespace rock_a_block
                 int number = PlatformerGame.champs.Count;
                 int index = saveData.champRound / 3;
 
-                int playerindex = -1;
-                int mateindex = -1;
+                int playerIndex = -1;
+                int opponentIndex = -1;
                 string opponent = "unknown";
 
                 for (int i = 0; i < number; i++ )
@@ -284,11 +284,11 @@ namespace rock_a_block
                         // rounds[index, i] pairs entry i with its opponent. Each row is an
                         // involution, so for example 0↔1 and 2↔3 in row 0, which means both sides
                         // of a pairing agree.
-                        int mateIndex = rounds[index, i];
-                        opponent = PlatformerGame.champs[mateIndex].name;
+                        int pairedIndex = rounds[index, i];
+                        opponent = PlatformerGame.champs[pairedIndex].name;
 
                         SetOpponent(opponent);
-                        playerindex = i;
+                        playerIndex = i;
                         break;
                     }
                 }
@@ -296,11 +296,11 @@ namespace rock_a_block
                 for (int i = 0; i < number; i++)
                 {
                     // This is a case-sensitive Contains on the opponent name, while the player
-                    // search above lower-cases. If no entry matches, mateindex stays -1 and no one
+                    // search above lower-cases. If no entry matches, opponentIndex stays -1 and no one
                     // is linked to player2.
                     if (PlatformerGame.champs[i].name.Contains(opponent))
                     {
-                        mateindex = i; 
+                        opponentIndex = i; 
                         break;
                     }
                     
@@ -312,14 +312,14 @@ namespace rock_a_block
                 player = new Player(this, 0, addOnModel);
                 player2 = new Player(this, 1, opponentModel);
 
-                if (playerindex >= 0)
+                if (playerIndex >= 0)
                 {
-                    PlatformerGame.champs[playerindex].player = player;
+                    PlatformerGame.champs[playerIndex].player = player;
                 }
-                if (mateindex >= 0)
+                if (opponentIndex >= 0)
                 {
 
-                    PlatformerGame.champs[mateindex].player = player2;
+                    PlatformerGame.champs[opponentIndex].player = player2;
                 }
             }
             else
@@ -619,7 +619,7 @@ namespace rock_a_block
                 extraDistance  -= 20;
             }
 
-            boxmat.Translation = mtween.Right * (saveData.OnecameraDistance + extraDistance) * (float)Level.TrackScale;
+            boxmat.Translation = mtween.Right * (saveData.OnecameraDistance + extraDistance) * Level.TrackScale;
             
             Matrix cmat = Matrix.CreateFromAxisAngle(mtween.Up, xAngle + yawAngle);
             boxmat = Matrix.Multiply(boxmat, cmat);
@@ -646,11 +646,11 @@ namespace rock_a_block
             Matrix mtween = calcTweenMatrix(x);
             Matrix mtween2 = calcTweenMatrix(x2);
 
-            Vector3 CV = mtween.Translation - mtween2.Translation;
-            float CVl = CV.Length();
+            Vector3 separation = mtween.Translation - mtween2.Translation;
+            float separationLength = separation.Length();
             if (saveData.twoPlayer)
             {
-                extraDistance = CVl / 2;
+                extraDistance = separationLength / 2;
                 extraDistance -= 10;
                 if (extraDistance < 0) extraDistance = 0;
                 if (extraDistance > 200) extraDistance = 200;
@@ -661,28 +661,28 @@ namespace rock_a_block
 
             // This normalized midpoint direction is overwritten straight away by the Right-axis
             // choice below.
-            Vector3 cv = at;
-            cv.Y = 0;
-            cv.Normalize();
+            Vector3 eyeDirection = at;
+            eyeDirection.Y = 0;
+            eyeDirection.Normalize();
 
             if (x2 < x)
-                cv = -mtween2.Right;
+                eyeDirection = -mtween2.Right;
             else
-                cv = -mtween.Right;
+                eyeDirection = -mtween.Right;
             
-            eye = at + cv * (saveData.TwocameraDistance + extraDistance) * Level.TrackScale;
+            eye = at + eyeDirection * (saveData.TwocameraDistance + extraDistance) * Level.TrackScale;
             
             Vector3 eye2 = eye;
             eye2.Y = 0;
-            float elen = eye2.Length();
+            float eyeDistance = eye2.Length();
 
             // The eye is kept at or above ground level, and rises one unit for every unit of
             // horizontal distance beyond 550 from the origin.
             if (eye.Y < 0) eye.Y = 0;
 
-            if (elen > 550) 
+            if (eyeDistance > 550) 
             {
-                eye.Y += (elen - 550);
+                eye.Y += (eyeDistance - 550);
             }
         }
 
@@ -740,7 +740,7 @@ namespace rock_a_block
                 float posX = Player.Position.X;
                 float posX2 = Player.Position.X;
                 float extraDist = 0;
-                float lageLerp = 0;
+                float winLerp = 0;
 
                 if (saveData.twoPlayer)
                 {
@@ -754,7 +754,7 @@ namespace rock_a_block
                 }
                 
                 // After a win, the camera eases over 4 s from the trailing position to the winner,
-                // or to the leader in two-player mode. lageLerp is 0 outside the Winner state, so
+                // or to the leader in two-player mode. winLerp is 0 outside the Winner state, so
                 // posX is unchanged then.
                 if (state == LevelState.Winner)
                 {
@@ -769,18 +769,18 @@ namespace rock_a_block
                     else
                         posX2 = whoWon.Position.X;
 
-                    lageLerp = (float)(PlatformerGame.TotalMilliseconds - whenWon);
+                    winLerp = (float)(PlatformerGame.TotalMilliseconds - whenWon);
 
-                    if (lageLerp > 4000)
-                        lageLerp = 4000;
-                    lageLerp = lageLerp / 4000;
+                    if (winLerp > 4000)
+                        winLerp = 4000;
+                    winLerp = winLerp / 4000;
 
                     // Cosine ease: for example, 2 s in gives t = 0.5 and a lerp of 0.5. The curve
                     // starts and ends with zero velocity.
-                    lageLerp = 1 - (float)(Math.Cos(lageLerp * Math.PI) + 1) / 2; //0-1 cosine ease 
+                    winLerp = 1 - (float)(Math.Cos(winLerp * Math.PI) + 1) / 2; //0-1 cosine ease 
                 }
 
-                posX = (posX2-posX)*lageLerp+posX;
+                posX = (posX2-posX)*winLerp+posX;
 
                 
                 if (saveData.twoPlayer)
@@ -912,7 +912,7 @@ namespace rock_a_block
 
             float deltaX = Player.Position.X - Player2.Position.X;
             // The crowd swells when the two players are level (within 0.01) after block 30.
-            if ( Player.Position.X > 64*30 && Math.Abs( deltaX ) < 0.01f )
+            if ( Player.Position.X > blockWidth*30 && Math.Abs( deltaX ) < 0.01f )
             {
                 crowdVol.fadeIn( 3.0f, 0.01f, "overtake" );
             }
@@ -1024,7 +1024,7 @@ namespace rock_a_block
                 mat.Translation = blimpPos2;
             }
             
-                mat2 = Matrix.CreateFromAxisAngle(mat.Up, (float)angle);
+                mat2 = Matrix.CreateFromAxisAngle(mat.Up, angle);
                 
             mat = Matrix.Multiply(mat, mat2);
             PlatformerGame.DrawModel(Blimp, mat);
@@ -1045,7 +1045,7 @@ namespace rock_a_block
                 matcamera = Matrix.Multiply(matcamera, m);
 
                 float max = 0;
-                Model smod =null;
+                Model countdownModel =null;
 
                 if (time > 3000)
                 {
@@ -1067,7 +1067,7 @@ namespace rock_a_block
                     // to 100 units in front of the camera.
                     max = (float)(time - 2000) / 1000;
                     max = max * max;
-                    smod = Start1;
+                    countdownModel = Start1;
                 }
                 else if (time > 1000)
                 {
@@ -1077,7 +1077,7 @@ namespace rock_a_block
 
                     max = (float)(time - 1000) / 1000;
                     max = max * max;
-                    smod = Start2;
+                    countdownModel = Start2;
                 }
                 else if ( time >= 0)
                 {
@@ -1087,7 +1087,7 @@ namespace rock_a_block
 
                     max = (float)time / 1000;
                     max = max * max;
-                    smod = Start3;
+                    countdownModel = Start3;
 
                 }
                 // For the first ~17% of each second, the digit wobbles about its Right axis by up
@@ -1102,8 +1102,8 @@ namespace rock_a_block
 
                 matcamera.Translation = cameraMatrixTrans.Translation + cameraMatrixTrans.Forward * (100.0f - 80.0f * (1.0f - max));
 
-                if (smod != null)
-                PlatformerGame.DrawModel(smod, matcamera);
+                if (countdownModel != null)
+                PlatformerGame.DrawModel(countdownModel, matcamera);
 
             }
 
@@ -1228,11 +1228,11 @@ namespace rock_a_block
             DebugEffect.TextureEnabled = false;
 
             Viewport viewport = PlatformerGame.graphics.GraphicsDevice.Viewport;
-            float aspectRadio = (float)viewport.Width / (float)PlatformerGame.graphics.GraphicsDevice.Viewport.Height;
+            float aspectRatio = (float)viewport.Width / (float)PlatformerGame.graphics.GraphicsDevice.Viewport.Height;
             Matrix View = cameraMatrix;
             Matrix Projection = Matrix.CreatePerspectiveFieldOfView(
                                MathHelper.ToRadians(45),
-                               aspectRadio,
+                               aspectRatio,
                                1.0f, 10000.0f);
 
 
@@ -1269,7 +1269,7 @@ namespace rock_a_block
         /// </summary>
         private void DrawTiles(SpriteBatch spriteBatch)
         {
-            DebugAngle = DebugAngle + 0.04f;
+            coinAngle = coinAngle + 0.04f;
             int left = 0;
 
             // Tiles run 0 to blockCount - 2, which matches the wrap used by the lookups.
@@ -1401,26 +1401,26 @@ namespace rock_a_block
 
                 if (coin != 0)
                 {
-                    Matrix matt = mats[i];
-                    Vector3 v = matt.Translation;
+                    Matrix coinMat = mats[i];
+                    Vector3 v = coinMat.Translation;
                     Matrix wiggleMat;
                     Matrix matScale = Matrix.CreateScale(TrackScale);
 
 
-                    wiggleMat = Matrix.CreateFromAxisAngle(matt.Up, DebugAngle);
+                    wiggleMat = Matrix.CreateFromAxisAngle(coinMat.Up, coinAngle);
 
-                    matt = Matrix.Multiply(matt, wiggleMat);
-                    matt = Matrix.Multiply(matt, matScale);
-                    matt.Translation = v;
+                    coinMat = Matrix.Multiply(coinMat, wiggleMat);
+                    coinMat = Matrix.Multiply(coinMat, matScale);
+                    coinMat.Translation = v;
                     Matrix cmat;
 
-                    cmat = matt;
+                    cmat = coinMat;
                     // Coins sit 10 scaled units above the track (code 1), below it (code 2), or
-                    // both (code 3). They all spin with DebugAngle.
-                    cmat.Translation = cmat.Translation + matt.Up * 10 * TrackScale;
+                    // both (code 3). They all spin with coinAngle.
+                    cmat.Translation = cmat.Translation + coinMat.Up * 10 * TrackScale;
 
-                    Matrix cmat2 = matt;
-                    cmat2.Translation -= matt.Up * 10 * TrackScale;
+                    Matrix cmat2 = coinMat;
+                    cmat2.Translation -= coinMat.Up * 10 * TrackScale;
                     switch (coin)
                     {
                         case 1:
