@@ -46,11 +46,11 @@ namespace rock_a_block
         public int champIndex;
         bool slide;
         public float angle;
-        float mangle;
+        float bounceAngle;
         public int ticks;
         float dangle;
         float nextDangle;
-        float dmangle;
+        float bounceDAngle;
         float dx;
         bool movedThisTurn;
         float boostAt;
@@ -174,7 +174,7 @@ namespace rock_a_block
             index = aindex;
             fall = false;
             angle = 0.0f;
-            mangle = 0.0f;
+            bounceAngle = 0.0f;
             this.level = level;
             this.LoadContent();
             this.Reset();
@@ -209,9 +209,9 @@ namespace rock_a_block
             // 2.
             if (index == 0) angle = 0.0f;
             else angle = (float)Math.PI ;
-            mangle = 0.0f;
+            bounceAngle = 0.0f;
             dangle = 0.0f;
-            dmangle = 0.0f;
+            bounceDAngle = 0.0f;
             fall = false;
             position.X = 0;
             // Position.Y is lowered by 64 on every Reset, not set.
@@ -222,7 +222,7 @@ namespace rock_a_block
             ticks = 34;
             dangle = 0.0f;
             // The first bounce has no turn and no forward motion, just the bob over 34 ticks.
-            dmangle = (float)Math.PI / (ticks*2.0f);
+            bounceDAngle = (float)Math.PI / (ticks*2.0f);
             dx = 0.0f;
             correct = 0;
             correctBounceSound = 0;
@@ -298,7 +298,7 @@ namespace rock_a_block
 
             // The crowd starts to fade in once the player is within 9 blocks of the end of the
             // track, given blocks 64 units wide.
-            if (Level.state == LevelState.Race && position.X >= 64f * (Level.blockCount -9) && Level.whoWon == null)
+            if (Level.state == LevelState.Race && position.X >= Level.blockWidth * (Level.blockCount -9) && Level.whoWon == null)
             {
                 Level.crowdVol.fadeIn(15.0f, 0.01f, "near finish ");
             }
@@ -307,7 +307,7 @@ namespace rock_a_block
 
             // The race is won by whichever player reaches the last block first; whoWon being null
             // guards against a second player claiming the win in the same or a later frame.
-            if (Level.state == LevelState.Race && Level.whoWon == null && position.X >= 64f * (Level.blockCount-1))
+            if (Level.state == LevelState.Race && Level.whoWon == null && position.X >= Level.blockWidth * (Level.blockCount-1))
             {
                 Level.crowdVol.fadeIn(5.0f, 0.01f, "near finish ");
                 Player opponent = level.Player;
@@ -630,7 +630,7 @@ namespace rock_a_block
                         boost = true;                        
                     }
                 }
-                else if ((int)Level.opponentMode == 0)
+                else if (Level.opponentMode == AIType.LANCE)
                 {
                     flipNext = 1;
                 }
@@ -678,8 +678,8 @@ namespace rock_a_block
                 // + (10 >> 1) = 8.
                 int showMercy = 3 + ((11 - Level.saveData.currentmap) >> 1);
                 if (mistakes < showMercy &&
-                        level.Player.Position.X < Position.X + 64f &&
-                        position.X > 64f * mistakes * 15) //must be 15 blocks or more ahead of a mistake to get fixed for free
+                        level.Player.Position.X < Position.X + Level.blockWidth &&
+                        position.X > Level.blockWidth * mistakes * 15) //must be 15 blocks or more ahead of a mistake to get fixed for free
                 {
                     int r = 11 - Level.saveData.currentmap;
                     // The chance of a deliberate miss falls with both map number and opponent
@@ -697,8 +697,8 @@ namespace rock_a_block
                 //or opponentMode is 0 and we are stuck behind opponent
 
                 if (Level.saveData.AIPaceMakerSpeed == 0 ||     //skip this check if AI in human speed mode
-                    ((int)Level.opponentMode == 0) &&           //skip this check if stumble and opponent close
-                        faster == 13 && level.Player.Position.X < Position.X + 64f) 
+                    (Level.opponentMode == AIType.LANCE) &&           //skip this check if stumble and opponent close
+                        faster == 13 && level.Player.Position.X < Position.X + Level.blockWidth) 
                 {
                     errorLastTime = true;
                     return;
@@ -838,7 +838,7 @@ namespace rock_a_block
             if (index == 1 && 
                 Level.saveData.AIPaceMakerSpeed != 0 && 
                 !Level.saveData.twoPlayer &&
-                (int)Level.opponentMode != 0) //bot level 0 uses human speed
+                Level.opponentMode != AIType.LANCE) //bot level 0 uses human speed
             {
                 // The AI pacemaker speed sets its tick count directly, adjusted for slope and map.
                 result = Level.saveData.AIPaceMakerSpeed + (int)(nextDY) + os;
@@ -863,7 +863,7 @@ namespace rock_a_block
             if (flipAngle > Math.PI * 2 - 0.4f && flipAngle < Math.PI * 2 - 0.2f) BounceOtherPlayer(true);
             if (flipAngle > flipAngleMax)
             {
-                flipAngle = (float) flipAngleMax;
+                flipAngle = flipAngleMax;
                 flipDAngle = 0;
                 // Landing near 2pi snaps back to 0 so flipAngle stays in 0..pi for the half-turn
                 // tests elsewhere.
@@ -898,7 +898,7 @@ namespace rock_a_block
                 {
                     position.X = position.X + dx;
                     angle += dangle;
-                    mangle += dmangle;
+                    bounceAngle += bounceDAngle;
                 }
                 if (ticks == 0)
                 {
@@ -1003,7 +1003,7 @@ namespace rock_a_block
                     if (!accelerated && Level.saveData.stallOnError && fall && whichBlock != Level.blockCount - 1)
                     {
                         //trigger impact crowd sound
-                        if (position.X > 10 * 64 && Level.state == LevelState.Race)
+                        if (position.X > 10 * Level.blockWidth && Level.state == LevelState.Race)
                         {
                             Level.crowdVol.fadeIn(5.0f, -0.01f, "made a mistake");
                         }
@@ -1019,7 +1019,7 @@ namespace rock_a_block
                         // bounces in place for ticks steps before the next face check.
                         ticks = calcBounceTicks(DYme);
                         dangle = 0;
-                        dmangle = (float) (Math.PI / ((double) ticks*2.0));
+                        bounceDAngle = (float) (Math.PI / (ticks*2.0));
                         dx = 0;
                     }
                     else
@@ -1028,7 +1028,7 @@ namespace rock_a_block
                         // something wrong - default die case
                         if (fall)
                         {
-                            if (position.X > 10 * 64 && Level.state == LevelState.Race)
+                            if (position.X > 10 * Level.blockWidth && Level.state == LevelState.Race)
                             {
                                 Level.crowdVol.fadeIn(5.0f, -0.01f, "made a mistake");
                             }
@@ -1089,7 +1089,7 @@ namespace rock_a_block
                             ticks = calcBounceTicks(DYme);
                             dx = (Level.blockWidth + 0.001f) / ticks;
                         }
-                        dmangle = (float)(Math.PI / ((double)ticks*2.0));
+                        bounceDAngle = (float)(Math.PI / (ticks*2.0));
                     }
 
                     if (faster > 13+maxSpeedBonus) faster = 13+maxSpeedBonus;
@@ -1174,22 +1174,22 @@ namespace rock_a_block
             Matrix scale = Matrix.CreateScale(1, 1, 3);
             Matrix calcBob = Level.calcTweenMatrix(Position.X);
             Vector3 sideOffset = calcBob.Translation;
-            calcBob.Translation = (calcBob.Up * 7 + calcBob.Up * (float)(Math.Abs(Math.Sin(mangle * 2f) * 10 * Level.saveData.playerScaleBounce))) * Level.TrackScale;
+            calcBob.Translation = (calcBob.Up * 7 + calcBob.Up * (float)(Math.Abs(Math.Sin(bounceAngle * 2f) * 10 * Level.saveData.playerScaleBounce))) * Level.TrackScale;
             Matrix flipRot = Matrix.CreateFromAxisAngle(calcBob.Forward, -flipAngle);
             calcBob = Matrix.Multiply(calcBob, flipRot);
             calcBob.Translation += sideOffset;
             Vector3 tCalc = calcBob.Translation;
             if (index == 1) flipRot = Matrix.CreateFromAxisAngle(calcBob.Left, -angle + (float)Math.PI);
             else flipRot = Matrix.CreateFromAxisAngle(calcBob.Left, -angle);
-            Matrix tangle = Matrix.CreateFromAxisAngle(Vector3.UnitX, angle);
-            float horizSquash = (float)Math.Abs(Math.Sin(mangle * 2));
+            Matrix turnRot = Matrix.CreateFromAxisAngle(Vector3.UnitX, angle);
+            float horizSquash = (float)Math.Abs(Math.Sin(bounceAngle * 2));
             // The squash is nonzero only near the bottom of the bounce, where |sin| is below
             // bouncePhaseStart, and peaks at 0.5 on contact.
             horizSquash = horizSquash < Level.saveData.bouncePhaseStart ? (Level.saveData.bouncePhaseStart - horizSquash) * 0.5f / Level.saveData.bouncePhaseStart : 0;
             Vector3 scaleTransform1 = new Vector3(0, 0, horizSquash * Level.saveData.bounceWidenScale);
-            scaleTransform1 = Vector3.TransformNormal(scaleTransform1, tangle);
+            scaleTransform1 = Vector3.TransformNormal(scaleTransform1, turnRot);
             Vector3 scaleTransform2 = new Vector3(0, horizSquash * Level.saveData.bounceVerticalCompressScale,0);
-            scaleTransform2 = Vector3.TransformNormal(scaleTransform2, tangle);
+            scaleTransform2 = Vector3.TransformNormal(scaleTransform2, turnRot);
             calcBob = Matrix.Multiply(calcBob, flipRot);
             scale = Matrix.CreateScale(Level.TrackScale + (float)Math.Abs(scaleTransform1.X) - (float)Math.Abs(scaleTransform2.X), Level.TrackScale + (float)Math.Abs(scaleTransform1.Y) - (float)Math.Abs(scaleTransform2.Y), Level.TrackScale + (float)Math.Abs(scaleTransform1.Z) - (float)Math.Abs(scaleTransform2.Z));
             calcBob = Matrix.Multiply(scale, calcBob);
