@@ -28,7 +28,7 @@ namespace rock_a_block
         public static int sizeY = BackBufferHeight;
         public static bool DepthRender = false;
         public static PostFX DOF;
-        public static GameTime ggameTime;
+        public static GameTime drawGameTime;
         #endregion
 
         #region Update and Draw
@@ -398,7 +398,7 @@ namespace rock_a_block
                     GamePadState gp = GamePad.GetState((PlayerIndex)i);
                     if (videoPlayer != null)
                         if ((videoPlayer.State == MediaState.Playing))
-                            if (gp.IsButtonDown((Buttons)ContinueButton) ||
+                            if (gp.IsButtonDown(ContinueButton) ||
                                 keyboardState.IsKeyDown(Keys.Escape) ||
                                 keyboardState.IsKeyDown(Keys.Space)
                                 )
@@ -412,8 +412,8 @@ namespace rock_a_block
             // ignoreInput then swallows the next 10 frames so the same press does not reach the
             // game.
             if (popUpPaused && paused) // was paused by popup
-                 if (gamePadState.IsButtonDown((Buttons)ContinueButton) &&
-                  gamepadStatePrev.IsButtonDown((Buttons)ContinueButton) == false)
+                 if (gamePadState.IsButtonDown(ContinueButton) &&
+                  gamepadStatePrev.IsButtonDown(ContinueButton) == false)
                 {
                     ignoreInput = 10;
                     popUpPaused = false;
@@ -472,7 +472,7 @@ namespace rock_a_block
 
             if (videoPlayer != null)
                 if ((videoPlayer.State == MediaState.Playing))
-                    if (gamePadState.IsButtonDown((Buttons)ContinueButton) ||
+                    if (gamePadState.IsButtonDown(ContinueButton) ||
                         keyboardState.IsKeyDown(Keys.Escape) ||
                         keyboardState.IsKeyDown(Keys.Space)
                         )
@@ -491,7 +491,7 @@ namespace rock_a_block
             // Leaving the result screen needs the continue input and at least 4200 ms since the
             // win. That is 200 ms past the 4000 ms at which DrawHud shows the overlay, so the
             // overlay is not skipped before it appears.
-            if ((gamePadState.IsButtonDown((Buttons)ContinueButton) ||
+            if ((gamePadState.IsButtonDown(ContinueButton) ||
                 keyboardState.IsKeyDown(Keys.Escape) ||
                 keyboardState.IsKeyDown(Keys.Space)
                 ) &&
@@ -556,8 +556,7 @@ namespace rock_a_block
 
                 for (int ii = 1; ii < 16; ii++)
                 {
-                    float f1 = float.Parse(strs[ii], System.Globalization.CultureInfo.InvariantCulture);
-                    mvals[ii - 1] = f1;
+                    mvals[ii - 1] = float.Parse(strs[ii], System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 m.M11 = mvals[0];
@@ -776,8 +775,7 @@ namespace rock_a_block
 
                 for (int ii = 1; ii < 16; ii++)
                 {
-                    float f1 = float.Parse(strs[ii],System.Globalization.CultureInfo.InvariantCulture);
-                    mvals[ii - 1] = f1;
+                    mvals[ii - 1] = float.Parse(strs[ii],System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 m.M11 = mvals[0];
@@ -1206,7 +1204,7 @@ namespace rock_a_block
         {
             if (level != null)
             {
-                level.Draw(ggameTime, spriteBatch);
+                level.Draw(drawGameTime, spriteBatch);
                 DrawCrowd();
             }
         }
@@ -1217,7 +1215,7 @@ namespace rock_a_block
         /// </summary>
         protected override void Draw(GameTime gameTime)
         {
-            ggameTime = gameTime;
+            drawGameTime = gameTime;
             Rectangle titleSafeArea = GraphicsDevice.Viewport.TitleSafeArea;
             Vector2 position = new Vector2(titleSafeArea.X, titleSafeArea.Y);
             Vector2 center = new Vector2(titleSafeArea.X + titleSafeArea.Width / 2f, titleSafeArea.Y + titleSafeArea.Height / 2f);
@@ -1542,8 +1540,8 @@ namespace rock_a_block
 
         #endregion
 
-        public static Microsoft.Xna.Framework.Media.Video myVideoFile;
-        public static Microsoft.Xna.Framework.Media.Video myVideoFileLogo;
+        public static Video myVideoFile;
+        public static Video myVideoFileLogo;
         public static VideoPlayer videoPlayer;
 
         static public List<champ> champs = new List<champ>();
@@ -1558,25 +1556,25 @@ namespace rock_a_block
         {
             mainMenu = new Menu(MenuType.MAIN);
 
-            Menu testTrack;
-            Menu testTrackC;
-            Menu testTrackch;
-            Menu testAddOn;
-            Menu testAddOn2;
-            Menu testOpponent;
-            Menu testAddOnA;
+            Menu trackMenu;
+            Menu twoPlayerTrackMenu;
+            Menu leagueMenu;
+            Menu addOnMenu;
+            Menu championshipAddOnMenu;
+            Menu opponentMenu;
+            Menu twoPlayerAddOnMenu;
 
-            testTrack = new Menu(MenuType.SCROLLER, buttonCTBackground,null,null,buttonCTGrid, Level.saveGame.mapsLocked);
-            testTrackC = new Menu(MenuType.SCROLLER, buttonCTBackground, null, null, buttonCTGrid, Level.saveGame.mapsLocked);
-            testTrackch = new Menu(MenuType.NORMAL, null, null,null, null, Level.saveGame.leaguesLocked);
-            testAddOn = new Menu(MenuType.SCROLLER,buttonCABackground, null, null, buttonCTGrid, Level.saveGame.addOnsLocked);
-            testAddOn2 = new Menu(MenuType.SCROLLER, buttonCABackground, null, null, buttonCTGrid, Level.saveGame.addOnsLocked);
-            testOpponent = new Menu(MenuType.SCROLLER, buttonCOBackground, null, null, buttonCTGrid, Level.saveGame.opponentsLocked);
-            testAddOnA = new Menu(MenuType.SCROLLER2, buttonCABackground2Player, null, null, buttonCTGrid, Level.saveGame.addOnsLocked);
+            trackMenu = new Menu(MenuType.SCROLLER, buttonCTBackground,null,null,buttonCTGrid, Level.saveGame.mapsLocked);
+            twoPlayerTrackMenu = new Menu(MenuType.SCROLLER, buttonCTBackground, null, null, buttonCTGrid, Level.saveGame.mapsLocked);
+            leagueMenu = new Menu(MenuType.NORMAL, null, null,null, null, Level.saveGame.leaguesLocked);
+            addOnMenu = new Menu(MenuType.SCROLLER,buttonCABackground, null, null, buttonCTGrid, Level.saveGame.addOnsLocked);
+            championshipAddOnMenu = new Menu(MenuType.SCROLLER, buttonCABackground, null, null, buttonCTGrid, Level.saveGame.addOnsLocked);
+            opponentMenu = new Menu(MenuType.SCROLLER, buttonCOBackground, null, null, buttonCTGrid, Level.saveGame.opponentsLocked);
+            twoPlayerAddOnMenu = new Menu(MenuType.SCROLLER2, buttonCABackground2Player, null, null, buttonCTGrid, Level.saveGame.addOnsLocked);
 
-            mainMenu.AddItem(new MenuItem("one player race", buttonStart,  testAddOn));
-            mainMenu.AddItem(new MenuItem("one player championship" , buttonStart,  testAddOn2));
-            mainMenu.AddItem(new MenuItem("two player", buttonStart,  testAddOnA));
+            mainMenu.AddItem(new MenuItem("one player race", buttonStart,  addOnMenu));
+            mainMenu.AddItem(new MenuItem("one player championship" , buttonStart,  championshipAddOnMenu));
+            mainMenu.AddItem(new MenuItem("two player", buttonStart,  twoPlayerAddOnMenu));
 
             mainMenu.AddItem(new MenuItem("best times", buttonHiScores, null));
             // The buy item exists only in trial mode, and Update finds it by the text "buy me".
@@ -1585,68 +1583,68 @@ namespace rock_a_block
             mainMenu.AddItem(new MenuItem("quit", buttonQuit, null));
 
             Vector2 pad = new Vector2(891f, 326f);
-            testTrack.AddItem(new MenuItem("mr wabbly^     Map1 (curvey but flat)", buttonCTMrWabbly, testOpponent, pad));
-            testTrack.AddItem(new MenuItem("loop de loop^  Map2 (loop the loop)- InsideOut", buttonCTLoopDeLoop, testOpponent, pad));
-            testTrack.AddItem(new MenuItem("clover^        Map3 (clover)", buttonCTClover, testOpponent, pad));
-            testTrack.AddItem(new MenuItem("swirly^        Map4 swirly", buttonCTSwirly, testOpponent, pad));
-            testTrack.AddItem(new MenuItem("serpentine^    Map5 (double knot) mostly inside out", buttonCTSerpentine, testOpponent, pad));
-            testTrack.AddItem(new MenuItem("bigdipper^     Map6 (roller coaster) ", buttonCTBigDipper, testOpponent, pad));
-            testTrack.AddItem(new MenuItem("trippleripple^ Map7 (zigzag)", buttonCTTripleRipple, testOpponent, pad));
-            testTrack.AddItem(new MenuItem("corkscrew^     Map8 (corckscrew) inside out", buttonCTCorkscrew, testOpponent, pad));
-            testTrack.AddItem(new MenuItem("racing heart^  Map9 (racing heart)", buttonCTRacingheart, testOpponent, pad));
+            trackMenu.AddItem(new MenuItem("mr wabbly^     Map1 (curvey but flat)", buttonCTMrWabbly, opponentMenu, pad));
+            trackMenu.AddItem(new MenuItem("loop de loop^  Map2 (loop the loop)- InsideOut", buttonCTLoopDeLoop, opponentMenu, pad));
+            trackMenu.AddItem(new MenuItem("clover^        Map3 (clover)", buttonCTClover, opponentMenu, pad));
+            trackMenu.AddItem(new MenuItem("swirly^        Map4 swirly", buttonCTSwirly, opponentMenu, pad));
+            trackMenu.AddItem(new MenuItem("serpentine^    Map5 (double knot) mostly inside out", buttonCTSerpentine, opponentMenu, pad));
+            trackMenu.AddItem(new MenuItem("bigdipper^     Map6 (roller coaster) ", buttonCTBigDipper, opponentMenu, pad));
+            trackMenu.AddItem(new MenuItem("trippleripple^ Map7 (zigzag)", buttonCTTripleRipple, opponentMenu, pad));
+            trackMenu.AddItem(new MenuItem("corkscrew^     Map8 (corckscrew) inside out", buttonCTCorkscrew, opponentMenu, pad));
+            trackMenu.AddItem(new MenuItem("racing heart^  Map9 (racing heart)", buttonCTRacingheart, opponentMenu, pad));
 
-            testTrackC.AddItem(new MenuItem("mr wabbly^     Map1 (curvey but flat)", buttonCTMrWabbly, null,  pad));
-            testTrackC.AddItem(new MenuItem("loop de loop^  Map2 (loop the loop)- InsideOut", buttonCTLoopDeLoop, null, pad));
-            testTrackC.AddItem(new MenuItem("clover^        Map3 (clover)", buttonCTClover, null, pad));
-            testTrackC.AddItem(new MenuItem("swirly^        Map4 flat loops", buttonCTSwirly, null, pad));
-            testTrackC.AddItem(new MenuItem("serpentine^    Map5 (double knot) mostly inside out", buttonCTSerpentine, null, pad));
-            testTrackC.AddItem(new MenuItem("bigdipper^     Map6 (roller coaster) ", buttonCTBigDipper, null, pad));
-            testTrackC.AddItem(new MenuItem("trippleripple^ Map7 (zigzag)", buttonCTTripleRipple, null, pad));
-            testTrackC.AddItem(new MenuItem("corkscrew^     Map8 (corckscrew) inside out", buttonCTCorkscrew, null, pad));
-            testTrackC.AddItem(new MenuItem("racing heart^  Map9 (racing heart)", buttonCTRacingheart, null, pad));
+            twoPlayerTrackMenu.AddItem(new MenuItem("mr wabbly^     Map1 (curvey but flat)", buttonCTMrWabbly, null,  pad));
+            twoPlayerTrackMenu.AddItem(new MenuItem("loop de loop^  Map2 (loop the loop)- InsideOut", buttonCTLoopDeLoop, null, pad));
+            twoPlayerTrackMenu.AddItem(new MenuItem("clover^        Map3 (clover)", buttonCTClover, null, pad));
+            twoPlayerTrackMenu.AddItem(new MenuItem("swirly^        Map4 flat loops", buttonCTSwirly, null, pad));
+            twoPlayerTrackMenu.AddItem(new MenuItem("serpentine^    Map5 (double knot) mostly inside out", buttonCTSerpentine, null, pad));
+            twoPlayerTrackMenu.AddItem(new MenuItem("bigdipper^     Map6 (roller coaster) ", buttonCTBigDipper, null, pad));
+            twoPlayerTrackMenu.AddItem(new MenuItem("trippleripple^ Map7 (zigzag)", buttonCTTripleRipple, null, pad));
+            twoPlayerTrackMenu.AddItem(new MenuItem("corkscrew^     Map8 (corckscrew) inside out", buttonCTCorkscrew, null, pad));
+            twoPlayerTrackMenu.AddItem(new MenuItem("racing heart^  Map9 (racing heart)", buttonCTRacingheart, null, pad));
 
-            testTrackch.AddItem(new MenuItem("bronze league maps", null, null ));
-            testTrackch.AddItem(new MenuItem("silver league maps", null, null));
-            testTrackch.AddItem(new MenuItem("gold league maps", null, null));
+            leagueMenu.AddItem(new MenuItem("bronze league maps", null, null ));
+            leagueMenu.AddItem(new MenuItem("silver league maps", null, null));
+            leagueMenu.AddItem(new MenuItem("gold league maps", null, null));
 
-            testAddOn.AddItem(new MenuItem("Skis*", buttonCASki,  testTrack, pad,"@faster min speed"));
-            testAddOn.AddItem(new MenuItem("Ears*", buttonCABunnyEars,  testTrack, pad,"@faster max speed"));
-            testAddOn.AddItem(new MenuItem("Cap*", buttonCACap,  testTrack, pad,"@super turbo speed"));
-            testAddOn.AddItem(new MenuItem("Sunglasses*", buttonCASunglasses,  testTrack, pad,"@easy turbo speed"));
-            testAddOn.AddItem(new MenuItem("Daisy*", buttonCADaisy, testTrack, pad, "@longer turbo time"));
-            testAddOn.AddItem(new MenuItem("Devil*", buttonCADevil, testTrack, pad, "@slower opponent"));
-            testAddOn.AddItem(new MenuItem("HotRod*", buttonCAHotRod, testTrack, pad, "@more acceleration"));
-            testAddOn.AddItem(new MenuItem("Shark Fin*", buttonCASharkFin, testTrack, pad, "@an extra turbo"));
-            testAddOn.AddItem(new MenuItem("Xwing*", buttonCAXwing, testTrack, pad, "@3 coin turbo"));
+            addOnMenu.AddItem(new MenuItem("Skis*", buttonCASki,  trackMenu, pad,"@faster min speed"));
+            addOnMenu.AddItem(new MenuItem("Ears*", buttonCABunnyEars,  trackMenu, pad,"@faster max speed"));
+            addOnMenu.AddItem(new MenuItem("Cap*", buttonCACap,  trackMenu, pad,"@super turbo speed"));
+            addOnMenu.AddItem(new MenuItem("Sunglasses*", buttonCASunglasses,  trackMenu, pad,"@easy turbo speed"));
+            addOnMenu.AddItem(new MenuItem("Daisy*", buttonCADaisy, trackMenu, pad, "@longer turbo time"));
+            addOnMenu.AddItem(new MenuItem("Devil*", buttonCADevil, trackMenu, pad, "@slower opponent"));
+            addOnMenu.AddItem(new MenuItem("HotRod*", buttonCAHotRod, trackMenu, pad, "@more acceleration"));
+            addOnMenu.AddItem(new MenuItem("Shark Fin*", buttonCASharkFin, trackMenu, pad, "@an extra turbo"));
+            addOnMenu.AddItem(new MenuItem("Xwing*", buttonCAXwing, trackMenu, pad, "@3 coin turbo"));
 
-            testAddOn2.AddItem(new MenuItem("Skis*", buttonCASki, testTrackch, pad, "@faster min speed"));
-            testAddOn2.AddItem(new MenuItem("Ears*", buttonCABunnyEars, testTrackch, pad, "@faster max speed"));
-            testAddOn2.AddItem(new MenuItem("Cap*", buttonCACap, testTrackch, pad, "@super turbo speed"));
-            testAddOn2.AddItem(new MenuItem("Sunglasses*", buttonCASunglasses, testTrackch, pad, "@easy turbo speed"));
-            testAddOn2.AddItem(new MenuItem("Daisy*", buttonCADaisy, testTrackch, pad, "@longer turbo time"));
-            testAddOn2.AddItem(new MenuItem("Devil*", buttonCADevil, testTrackch, pad, "@slower opponent"));
-            testAddOn2.AddItem(new MenuItem("HotRod*", buttonCAHotRod, testTrackch, pad, "@more acceleration"));
-            testAddOn2.AddItem(new MenuItem("Shark Fin*", buttonCASharkFin, testTrackch, pad, "@an extra turbo"));
-            testAddOn2.AddItem(new MenuItem("Xwing*", buttonCAXwing, testTrackch, pad, "@3 coin turbo"));
+            championshipAddOnMenu.AddItem(new MenuItem("Skis*", buttonCASki, leagueMenu, pad, "@faster min speed"));
+            championshipAddOnMenu.AddItem(new MenuItem("Ears*", buttonCABunnyEars, leagueMenu, pad, "@faster max speed"));
+            championshipAddOnMenu.AddItem(new MenuItem("Cap*", buttonCACap, leagueMenu, pad, "@super turbo speed"));
+            championshipAddOnMenu.AddItem(new MenuItem("Sunglasses*", buttonCASunglasses, leagueMenu, pad, "@easy turbo speed"));
+            championshipAddOnMenu.AddItem(new MenuItem("Daisy*", buttonCADaisy, leagueMenu, pad, "@longer turbo time"));
+            championshipAddOnMenu.AddItem(new MenuItem("Devil*", buttonCADevil, leagueMenu, pad, "@slower opponent"));
+            championshipAddOnMenu.AddItem(new MenuItem("HotRod*", buttonCAHotRod, leagueMenu, pad, "@more acceleration"));
+            championshipAddOnMenu.AddItem(new MenuItem("Shark Fin*", buttonCASharkFin, leagueMenu, pad, "@an extra turbo"));
+            championshipAddOnMenu.AddItem(new MenuItem("Xwing*", buttonCAXwing, leagueMenu, pad, "@3 coin turbo"));
             pad = new Vector2(478f, 425f);
 
 
-            testAddOnA.AddItem(new MenuItem("Skis@", buttonCASki, testTrackC, pad, "@faster min speed"));
-            testAddOnA.AddItem(new MenuItem("Ears@", buttonCABunnyEars, testTrackC, pad, "@faster max speed"));
-            testAddOnA.AddItem(new MenuItem("Cap@", buttonCACap, testTrackC, pad, "@super turbo speed"));
-            testAddOnA.AddItem(new MenuItem("Sunglasses@", buttonCASunglasses, testTrackC, pad, "@easy turbo speed"));
-            testAddOnA.AddItem(new MenuItem("Daisy@", buttonCADaisy, testTrackC, pad, "@longer turbo time"));
-            testAddOnA.AddItem(new MenuItem("Devil@", buttonCADevil, testTrackC, pad, "@slower opponent"));
-            testAddOnA.AddItem(new MenuItem("HotRod@", buttonCAHotRod, testTrackC, pad, "@more acceleration"));
-            testAddOnA.AddItem(new MenuItem("Shark Fin@", buttonCASharkFin, testTrackC, pad, "@an extra turbo"));
-            testAddOnA.AddItem(new MenuItem("Xwing@", buttonCAXwing, testTrackC, pad, "@3 coin turbo"));
+            twoPlayerAddOnMenu.AddItem(new MenuItem("Skis@", buttonCASki, twoPlayerTrackMenu, pad, "@faster min speed"));
+            twoPlayerAddOnMenu.AddItem(new MenuItem("Ears@", buttonCABunnyEars, twoPlayerTrackMenu, pad, "@faster max speed"));
+            twoPlayerAddOnMenu.AddItem(new MenuItem("Cap@", buttonCACap, twoPlayerTrackMenu, pad, "@super turbo speed"));
+            twoPlayerAddOnMenu.AddItem(new MenuItem("Sunglasses@", buttonCASunglasses, twoPlayerTrackMenu, pad, "@easy turbo speed"));
+            twoPlayerAddOnMenu.AddItem(new MenuItem("Daisy@", buttonCADaisy, twoPlayerTrackMenu, pad, "@longer turbo time"));
+            twoPlayerAddOnMenu.AddItem(new MenuItem("Devil@", buttonCADevil, twoPlayerTrackMenu, pad, "@slower opponent"));
+            twoPlayerAddOnMenu.AddItem(new MenuItem("HotRod@", buttonCAHotRod, twoPlayerTrackMenu, pad, "@more acceleration"));
+            twoPlayerAddOnMenu.AddItem(new MenuItem("Shark Fin@", buttonCASharkFin, twoPlayerTrackMenu, pad, "@an extra turbo"));
+            twoPlayerAddOnMenu.AddItem(new MenuItem("Xwing@", buttonCAXwing, twoPlayerTrackMenu, pad, "@3 coin turbo"));
 
             pad = new Vector2(884f, 320f);
-            testOpponent.AddItem(new MenuItem("lance skidmarks@", buttonCOLanceSkidmarks, null, pad, "speed freak only cares\nabout a fast time"));
-            testOpponent.AddItem(new MenuItem("archibald winter bottom@", buttonCOArchibald, null, pad, "posh bloke likes money"));
-            testOpponent.AddItem(new MenuItem("clemence crazycoots@", buttonCOClemenceCrazycoots, null, pad, "clemence plays madly flinging\nfrom one side to the other"));
-            testOpponent.AddItem(new MenuItem("bouncer@", buttonCOBouncer, null, pad, "bully boy, likes to\npush people about"));
-            testOpponent.AddItem(new MenuItem("richard nose@", buttonCORichardNose, null, pad, "annoying chap, likes\nto get in the way"));
+            opponentMenu.AddItem(new MenuItem("lance skidmarks@", buttonCOLanceSkidmarks, null, pad, "speed freak only cares\nabout a fast time"));
+            opponentMenu.AddItem(new MenuItem("archibald winter bottom@", buttonCOArchibald, null, pad, "posh bloke likes money"));
+            opponentMenu.AddItem(new MenuItem("clemence crazycoots@", buttonCOClemenceCrazycoots, null, pad, "clemence plays madly flinging\nfrom one side to the other"));
+            opponentMenu.AddItem(new MenuItem("bouncer@", buttonCOBouncer, null, pad, "bully boy, likes to\npush people about"));
+            opponentMenu.AddItem(new MenuItem("richard nose@", buttonCORichardNose, null, pad, "annoying chap, likes\nto get in the way"));
 
             Menu.status.Start(-20);
         }
@@ -1965,8 +1963,8 @@ namespace rock_a_block
 
             quitScreen = this.Content.Load<Texture2D>("Buttons/QuitScreen");
             buyNow = this.Content.Load<Texture2D>("Buttons/BuyNow");
-            myVideoFile = this.Content.Load<Microsoft.Xna.Framework.Media.Video>("Videos/Intro");
-            myVideoFileLogo = this.Content.Load<Microsoft.Xna.Framework.Media.Video>("Videos/LogoX");
+            myVideoFile = this.Content.Load<Video>("Videos/Intro");
+            myVideoFileLogo = this.Content.Load<Video>("Videos/LogoX");
             popupTex = this.Content.Load<Texture2D>("Buttons/popupSmall");
             popupTexMed = this.Content.Load<Texture2D>("Buttons/popupMedium");
             
