@@ -42,19 +42,19 @@ namespace rock_a_block
         {
             // The resting height is 500, or 350 for panels that stop the game. An inactive panel
             // reports Done on every call.
-            int ay = 500;
+            int restY = 500;
             if (!active)
                 return PopUpResult.Done;
 
             if (willStop)
-                ay = 350;
+                restY = 350;
             // The panel rises 10 per update, so it takes 30 updates to go from 800 to 500. A
             // stopping panel pauses the game and sets wait to 0, so it stays up until popUpPaused
             // is cleared. Other panels hold for 300 updates.
-            if (y > ay && wait > 0)
+            if (y > restY && wait > 0)
             {
                 y -= 10;
-                if (y <= ay)
+                if (y <= restY)
                 {
                     if (willStop)
                     {
@@ -114,7 +114,7 @@ namespace rock_a_block
             titleSafeCenter.Y = this.y;
             titleSafeCenter.X -= texMeas.X / 2;
 
-            Color txtColor = new Color((byte)13, (byte)107, (byte)221, (byte)255);
+            Color txtColor = new Color(13, 107, 221, 255);
 
             spriteBatch.Draw(aTex, titleSafeCenter, Color.White);
 

@@ -99,7 +99,7 @@ public class bringOn {
 				Math.Abs(statusX - (Center.X - tex.Width*0.5f)) < 1 &&
 				Math.Abs(statusDX) < 1
 			) {
-				statusX = (float) (Center.X - tex.Width*0.5f);
+				statusX = Center.X - tex.Width*0.5f;
 				statusMode = bringOnMode.Wait;
 			}
 		}
