@@ -103,11 +103,11 @@ namespace rock_a_block
             Vector2 pos1 = titleSafeCenter - meas1 / 2;
             Vector2 pos2 = titleSafeCenter - meas2 / 2;
 
-            Texture2D aTex = PlatformerGame.popupTex;
+            Texture2D panelTex = PlatformerGame.popupTex;
             if (willStop)
-                aTex = PlatformerGame.popupTexMed;
+                panelTex = PlatformerGame.popupTexMed;
 
-            Vector2 texMeas = new Vector2(aTex.Width,aTex.Height);
+            Vector2 texMeas = new Vector2(panelTex.Width,panelTex.Height);
             // h is the second line's offset from the panel top, so both text lines move with y.
             float h = pos2.Y-(titleSafeCenter.Y-texMeas.Y/2);
 
@@ -116,7 +116,7 @@ namespace rock_a_block
 
             Color txtColor = new Color(13, 107, 221, 255);
 
-            spriteBatch.Draw(aTex, titleSafeCenter, Color.White);
+            spriteBatch.Draw(panelTex, titleSafeCenter, Color.White);
 
             pos1.X += 43;
             pos2.X += 43;

@@ -137,8 +137,8 @@ namespace rock_a_block
 			{
 				// The image is centred in a 1280x720 area and drawn with a faint colour behind the
 				// text.
-				Vector2 pl = new Vector2((1280-mapImage.Width)*0.5f, (720-mapImage.Height)*0.5f);
-				spriteBatch.Draw(mapImage, pl, col1);
+				Vector2 imagePos = new Vector2((1280-mapImage.Width)*0.5f, (720-mapImage.Height)*0.5f);
+				spriteBatch.Draw(mapImage, imagePos, col1);
 			}
 
         	spriteBatch.DrawString(Menu.font, mapName, p, col);
@@ -153,7 +153,7 @@ namespace rock_a_block
            	int sec = (items[i].timeMS-min*60000)/1000;
            	int hun = (items[i].timeMS-min*60000-sec*1000)/10;
 
-           	string ss = min.ToString() + ":" + sec.ToString("00") + ":" + hun.ToString("00");
+           	string timeStr = min.ToString() + ":" + sec.ToString("00") + ":" + hun.ToString("00");
 
         		p.X = 300;
         		if(items[i].name != null)
@@ -165,7 +165,7 @@ namespace rock_a_block
         		if(mapIndex == 10)
 	        		spriteBatch.DrawString(Menu.font, items[i].timeMS.ToString(), p+new Vector2(50,0), col);
 	        	else
-	        		spriteBatch.DrawString(Menu.font, ss, p, col);
+	        		spriteBatch.DrawString(Menu.font, timeStr, p, col);
 	        	y += 38;
 	     }
      }
